@@ -111,12 +111,12 @@ namespace SiteStatisticsCollector
                         }
 
                         LogWriter.Instance.WriteToLog("done", true, false);
-                        i++;
                     }
                     catch (Exception e)
                     {
                         LogWriter.Instance.WriteToLog("error (" + e.Message + ")", true, false);
                     }
+                    i++;
                 }
 
                 string[] outputLog = File.ReadAllText(LogWriter.LatestLogPath).Split('\n');
