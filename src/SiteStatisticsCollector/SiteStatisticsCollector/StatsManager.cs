@@ -32,9 +32,7 @@ namespace SiteStatisticsCollector
         }
         public int GetScriptsCount()
         {
-            int scriptsCount = Directory.GetFiles(collectorParams.inputFolder, "*.sql").Length;
-
-            return scriptsCount;
+            return Directory.GetFiles(collectorParams.inputFolder, "*.sql").Length;
         }
 
         public static string ProductVersion { get { return new Version(FileVersionInfo.GetVersionInfo(Assembly.GetCallingAssembly().Location).ProductVersion).ToString(); } }
